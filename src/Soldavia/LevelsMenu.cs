@@ -197,7 +197,7 @@ namespace Soldavia
                 lst.Add("Sorry, but you");
                 lst.Add("haven't unlocked");
                 lst.Add("this level yet");
-                Game1.scrMgr.MsgBox.Show("Error!", lst, MsgBox.IconNum.Cross);
+                Game1.scrMgr.MsgBox.Show("Error!", lst, MsgBox.Error);
             }
 
         }

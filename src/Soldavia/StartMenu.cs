@@ -194,7 +194,7 @@ namespace Soldavia
                 evralin.Update(gameTime);
             }
 
-            if (Game1.gameListener.StateOfGame == Game1.GameState.Title)
+            if (Game1.gameListener.StateOfGame == Game1.GameState.PressEnter)
             {
                 base.Visible = true;
             }

@@ -10,7 +10,6 @@ using System.Diagnostics;
 
 #region Application Specific Namespaces
 
-using GameEngine_WindowsX;
 
 #endregion
 
