@@ -30,6 +30,7 @@ using Soldavia;
 using Particle3DSample;
 using VolumetricCloudsSample.VolumetricClouds;
 using WeatherDemo;
+using Rectangle = Microsoft.Xna.Framework.Rectangle;
 #endregion
 
 namespace Soldavia
