@@ -34,33 +34,49 @@ namespace Soldavia.Tests
 
         public bool Exited => exited;
 
+        static readonly AutoResetEvent startRequest = new AutoResetEvent(false);
+        static readonly AutoResetEvent started = new AutoResetEvent(false);
+
         /// <summary>The running game, started and past its boot screen.</summary>
         public static GameDriver Get()
         {
             if (current != null && !current.exited)
                 return current;
-            var ready = new ManualResetEventSlim();
-            var thread = new Thread(() =>
+            if (current == null)
             {
-                typeof(Game1).Assembly.GetType("Soldavia.Program").GetField("log").SetValue(null, new Logger("log.txt", false));
+                // Every game runs on this one thread: Mono's window system stays with the thread that first used it.
+                var thread = new Thread(RunGames);
+                thread.IsBackground = true;
+                thread.Start();
+            }
+            startRequest.Set();
+            started.WaitOne();
+            current.Until(() => current.Time != null && current.Time.TotalGameTime.TotalSeconds > 6.5, 900);
+            return current;
+        }
+
+        static void RunGames()
+        {
+            typeof(Game1).Assembly.GetType("Soldavia.Program").GetField("log").SetValue(null, new Logger("log.txt", false));
+            while (startRequest.WaitOne())
+            {
                 var game = new Game1();
                 current = new GameDriver(game);
                 game.Components.Add(current);
-                ready.Set();
+                started.Set();
                 try
                 {
                     game.Run();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("The game stopped with " + e);
                 }
                 finally
                 {
                     current.exited = true;
                 }
-            });
-            thread.IsBackground = true;
-            thread.Start();
-            ready.Wait();
-            current.Until(() => current.Time != null && current.Time.TotalGameTime.TotalSeconds > 6.5, 900);
-            return current;
+            }
         }
 
         public override void Update(GameTime gameTime)
@@ -113,9 +129,8 @@ namespace Soldavia.Tests
 
         public void Press(Keys key)
         {
-            Do(() => Raise("OnKeyDown", new WF.KeyEventArgs((WF.Keys)key)));
-            Do(() => Raise("OnKeyUp", new WF.KeyEventArgs((WF.Keys)key)));
-            Frames(2);
+            KeyDown(key);
+            KeyUp(key);
         }
 
         public void Type(string text)
@@ -124,11 +139,22 @@ namespace Soldavia.Tests
                 Press((Keys)c);
         }
 
-        public void Hold(Keys key, int frames)
+        public void KeyDown(Keys key)
         {
             Do(() => Raise("OnKeyDown", new WF.KeyEventArgs((WF.Keys)key)));
-            Frames(frames);
+        }
+
+        public void KeyUp(Keys key)
+        {
             Do(() => Raise("OnKeyUp", new WF.KeyEventArgs((WF.Keys)key)));
+            Frames(2);
+        }
+
+        public void Hold(Keys key, int frames)
+        {
+            KeyDown(key);
+            Frames(frames);
+            KeyUp(key);
         }
 
         public void Click(int x, int y, bool right = false)
