@@ -68,7 +68,7 @@ namespace Soldavia.Tests
                 {
                     game.Run();
                 }
-                catch (Exception e)
+                catch (Exception e) when (!(e is ThreadAbortException))
                 {
                     Console.WriteLine("The game stopped with " + e);
                 }
