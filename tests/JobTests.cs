@@ -44,6 +44,8 @@ namespace Soldavia.Tests
         {
             g.Do(() =>
             {
+                // The camera looks down the level as at the first start, whatever earlier levels turned it to.
+                typeof(Game1).GetField("cameraYaw", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g.Game1Instance, 0f);
                 Game1.lvlNum = 1;
                 Game1.zoneN = 0;
                 Game1.zone = "Tropical";
