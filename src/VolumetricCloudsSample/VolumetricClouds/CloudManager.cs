@@ -37,7 +37,6 @@ namespace VolumetricCloudsSample.VolumetricClouds
         /// </summary>
         public int tod = 12;
 
-        List<Cloud> clouds = new List<Cloud>();
         List<Cloud> particleClouds = new List<Cloud>();
         List<int> particleIndices = new List<int>();
         List<distData> sorted = new List<distData>();
@@ -63,7 +62,6 @@ namespace VolumetricCloudsSample.VolumetricClouds
 
         public void AddCloud(Cloud cloud)
         {
-            clouds.Add(cloud);
             for (int i = 0; i < cloud.positions.Length; i++)
             {
                 particleClouds.Add(cloud);
@@ -98,12 +96,8 @@ namespace VolumetricCloudsSample.VolumetricClouds
                 world = new Vector3[total];
             }
 
-            // The view keeps the player at the origin, so the eye is minus its translation turned back.
             Matrix view = Soldavia.Game1.view_static;
-            Vector3 eye = new Vector3(
-                -(view.M41 * view.M11 + view.M42 * view.M12 + view.M43 * view.M13),
-                -(view.M41 * view.M21 + view.M42 * view.M22 + view.M43 * view.M23),
-                -(view.M41 * view.M31 + view.M42 * view.M32 + view.M43 * view.M33));
+            Vector3 eye = Matrix.Invert(view).Translation;
 
             sorted.Clear();
             for (int n = 0; n < total; n++)
