@@ -111,7 +111,6 @@ namespace Soldavia.Tests
                 Assert.Equal(State.Login, g.State);
                 g.Click(430, 460);
 
-                g.Do(() => LoginMenu.requestSent = false);
                 Erase(g, 450, 455);
                 g.Type("pw");
                 g.Click(480, 500);

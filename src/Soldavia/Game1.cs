@@ -1566,6 +1566,7 @@ namespace Soldavia
                 CheckLogin = false;
             }
             cursor.Waiting = false;
+            LoginMenu.requestSent = false;
             LogChecked = true;
         }
 
