@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
 using Particle3DSample;
 using WeatherDemo;
 using Xunit;
@@ -99,6 +102,34 @@ namespace Soldavia.Tests
                 Assert.Equal(r[0], r[2]);
                 Assert.Equal(0, r[3]);
             }
+        }
+
+        [Fact]
+        public void BasicModel_EveryDrawPlacesAMeshByItsBonesAbsoluteTransformThenTheWorld()
+        {
+            GameDriver g = GameDriver.Get();
+            // A hand turned and lifted with its arm, then moved along it.
+            Directory.CreateDirectory("nested");
+            File.WriteAllText("nested/arm.x", "xof 0303txt 0032\nFrame Arm{FrameTransformMatrix{0,0,-1,0,0,1,0,0,1,0,0,0,0,10,0,1;;}\n"
+                + "Frame Hand{FrameTransformMatrix{1,0,0,0,0,1,0,0,0,0,1,0,5,0,0,1;;}\nMesh{3;0;0;0;,1;0;0;,0;1;0;;1;3;0,1,2;;}}}\n");
+            Matrix[] r = g.Get(() =>
+            {
+                Model m = new ContentManager(g.Game1Instance.Services, "nested").Load<Model>("arm");
+                var model = new GaldeNia.BasicModel(m) { WorldMatrix = Matrix.CreateRotationY(0.5f) * Matrix.CreateTranslation(100, 0, 0) };
+                Matrix[] bones = new Matrix[m.Bones.Count];
+                m.CopyAbsoluteBoneTransformsTo(bones);
+                var effect = (BasicEffect)m.Meshes[0].Effects[0];
+                var worlds = new List<Matrix> { bones[m.Meshes[0].ParentBone.Index] * model.WorldMatrix };
+                foreach (Action draw in new Action[] { () => model.Draw(Matrix.Identity, Matrix.Identity),
+                    () => model.DrawWireframe(Matrix.Identity, Matrix.Identity), () => model.DrawBasic(Matrix.Identity, Matrix.Identity, true) })
+                {
+                    effect.World = Matrix.Identity;
+                    draw();
+                    worlds.Add(effect.World);
+                }
+                return worlds.ToArray();
+            });
+            Assert.Equal(new[] { r[0], r[0], r[0] }, r.Skip(1));
         }
     }
 }

@@ -214,7 +214,7 @@ namespace GaldeNia
                     // With no texture set, the effect keeps whatever texture state it last had.
                     if (m_texture != null) { effect.TextureEnabled = true;  effect.Texture = m_texture; }
 
-                    effect.World = GetWorld() * mesh.ParentBone.Transform;
+                    effect.World = transforms[mesh.ParentBone.Index] * GetWorld();
 
                     effect.PreferPerPixelLighting = true;
                     // A power of 0 together with a black specular color removes highlights.
@@ -250,7 +250,7 @@ namespace GaldeNia
                     if (m_texture != null) { effect.TextureEnabled = true;  effect.Texture = m_texture; }
 
                     // Uses absolute bone transforms, so nested meshes land in model space.
-                    effect.World = GetWorld() * transforms[mesh.ParentBone.Index];
+                    effect.World = transforms[mesh.ParentBone.Index] * GetWorld();
                     
                     effect.PreferPerPixelLighting = true;
                     effect.SpecularPower = 1;
@@ -278,7 +278,7 @@ namespace GaldeNia
                     
                     if (m_texture != null) { effect.TextureEnabled = true; effect.Texture = m_texture; }
 
-                    effect.World = GetWorld() * mesh.ParentBone.Transform;
+                    effect.World = transforms[mesh.ParentBone.Index] * GetWorld();
 
                     effect.PreferPerPixelLighting = true;
                     effect.SpecularPower = 128;
@@ -304,7 +304,7 @@ namespace GaldeNia
                     effect.CurrentTechnique = effect.Techniques["Technique1"];
                     effect.Begin();
 
-                    effect.Parameters["World"].SetValue(GetWorld() * transforms[mesh.ParentBone.Index]);
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * GetWorld());
                     effect.Parameters["View"].SetValue(view);
                     effect.Parameters["Projection"].SetValue(projection);
 
