@@ -34,9 +34,8 @@ namespace VolumetricCloudsSample.VolumetricClouds
 
       public int Compare(distData x, distData y)
       {
-         // Sorts in descending order of dist, farthest first. The difference is cut to an int, so
-         // items less than 1 apart compare equal: 5.7 vs 5.2 gives 0.
-         return (int) (y.dist - x.dist);
+         // Sorts in descending order of dist, farthest first.
+         return y.dist.CompareTo(x.dist);
       }
 
       public float Distance(Vector3 v1, Vector3 v2)
