@@ -98,7 +98,7 @@ namespace Soldavia.Tests
             using (var servers = new FakeServers())
             {
                 servers.Answer = uri => uri.AbsolutePath == "/login_check.php"
-                    ? (uri.Query.EndsWith("verify=" + Game1.HashString("pw")) ? "SUCCESS" : "FAILED")
+                    ? (uri.Query.EndsWith("verify=" + Game1.HashString("pw")) ? "SUCCESS" : uri.Query.EndsWith("verify=" + Game1.HashString("bad")) ? "FAILED" : "")
                     : "<scores><tropical>7</tropical><money>12</money><lvls>3000000000</lvls></scores>";
                 g.Do(() => { Game1.HasInternet = true; Game1.CheckLogin = false; LoginMenu.requestSent = false; });
                 g.GoTo(State.Login);
@@ -106,6 +106,14 @@ namespace Soldavia.Tests
                 g.Type("onliner");
                 Erase(g, 450, 455);
                 g.Type("bad");
+                g.Click(480, 500);
+                g.Until(() => Game1.scrMgr.MsgBox.Visible);
+                Assert.Equal(State.Login, g.State);
+                g.Click(430, 460);
+
+                // An empty reply is refused as well.
+                Erase(g, 450, 455);
+                g.Type("none");
                 g.Click(480, 500);
                 g.Until(() => Game1.scrMgr.MsgBox.Visible);
                 Assert.Equal(State.Login, g.State);
@@ -208,8 +216,15 @@ namespace Soldavia.Tests
                 g.Do(() => Game1.HasInternet = true);
                 g.GoTo(State.Levels);
                 g.Until(() => Savegame.top5.ContainsKey("ann") && Savegame.top5["ann"] == 12.5f);
-                g.Do(() => Game1.HasInternet = false);
             }
+            // With the server down, the error is logged, the wait ends and the list stays.
+            g.GoTo(State.MainMenu);
+            int logged = g.Log.Length;
+            g.GoTo(State.Levels);
+            g.Until(() => g.Log.Substring(logged).Contains("Internet error"));
+            Assert.False(g.Get(() => Game1.cursor.Waiting));
+            Assert.True(g.Get(() => Savegame.top5.ContainsKey("ann")));
+            g.Do(() => Game1.HasInternet = false);
         }
 
         [Fact]
@@ -304,6 +319,27 @@ namespace Soldavia.Tests
             Assert.False(g.Get(() => Game1.scrMgr.MsgBox.Visible));
             g.Click(512, 300);
             Assert.Equal(State.Levels, g.State);
+
+            g.GoTo(State.Options);
+            bool music = g.Get(() => Game1.mus);
+            g.Do(() => Game1.scrMgr.MsgBox.Show("Error!", "Invalid data!", MsgBox.Error));
+            g.Click(100, 120);
+            Assert.Equal(music, g.Get(() => Game1.mus));
+            g.Click(430, 460);
+        }
+
+        [Fact]
+        public void Console_TildeOpensIt_TitleCommandRenamesTheWindow()
+        {
+            GameDriver g = GameDriver.Get();
+            g.GoTo(State.Options);
+            g.Press(Keys.OemTilde);
+            Assert.True(g.Get(() => ConsoleMenu.active));
+            g.Type("title abc");
+            g.Press(Keys.Enter);
+            Assert.Equal("abc", g.Get(() => g.Game1Instance.Window.Title));
+            g.Press(Keys.OemTilde);
+            Assert.False(g.Get(() => ConsoleMenu.active));
         }
 
         static void ExitsBy(Action<GameDriver> act)

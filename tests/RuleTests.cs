@@ -118,6 +118,14 @@ namespace Soldavia.Tests
             Assert.Null(Savegame.Load("rule_none"));
             File.WriteAllText("rule_bad", "not a save");
             Assert.Null(Savegame.Load("rule_bad"));
+
+            // A save that can't be written is told to the player.
+            GameDriver g = GameDriver.Get();
+            Directory.CreateDirectory("rule_dir");
+            g.Do(() => Savegame.Save(data, "rule_dir"));
+            Assert.True(g.Get(() => Game1.scrMgr.MsgBox.Visible));
+            Assert.Contains("Error while saving", g.Log);
+            g.Click(430, 460);
         }
 
         [Fact]

@@ -120,7 +120,7 @@ namespace Soldavia
                             ButtonClicked(this, new EventArgs());                            
                         }
                     }
-                    else
+                    else if (btnOwner == null)
                     {
                         if (mouseRect.Intersects(btnPos) && ButtonClicked != null)
                         {
@@ -144,7 +144,7 @@ namespace Soldavia
                             ButtonRClicked(this, new EventArgs());
                         }
                     }
-                    else
+                    else if (btnOwner == null)
                     {
                         if (mouseRect.Intersects(btnPos) && ButtonRClicked != null)
                         {

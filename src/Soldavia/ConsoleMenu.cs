@@ -194,7 +194,6 @@ namespace Soldavia
                 // make it flicker.
                 active = !active;
             }
-            active = false;
             // add logic to type in console box... 	0 - 9		48 - 57		-48
             if (active)
             {

@@ -572,6 +572,8 @@ namespace Soldavia
             {
                 spawnPoint = new Vector3(0f, 78f, 8f);
             }
+            Components.Remove(chr);
+            Components.Remove(chrSphere);
             chr = new CharacterObject(this, spawnPoint);
             Components.Add(chr);
             chrSphere = new SphereActor(this, spawnPoint, 12.4f);
@@ -613,7 +615,7 @@ namespace Soldavia
 
                     effect.Projection = projection;
                     effect.View = view;
-                    effect.World = world * mesh.ParentBone.Transform;
+                    effect.World = m_transfoms[mesh.ParentBone.Index] * world;
                 }
                 mesh.Draw();
             }
@@ -634,7 +636,7 @@ namespace Soldavia
                     effect.Projection = projection;
                     effect.View = view;
                     effect.TextureEnabled = true;
-                    effect.World = world * mesh.ParentBone.Transform;
+                    effect.World = m_transfoms[mesh.ParentBone.Index] * world;
                 }
                 mesh.Draw();
             }
@@ -901,6 +903,7 @@ namespace Soldavia
             spriteBatch.End();
 
             graphics.GraphicsDevice.DepthStencilBuffer = oldDSB;
+            myDSB.Dispose();
 
             graphics.GraphicsDevice.SetRenderTarget(0, null);
             faceTex = chr_Tex.GetTexture();
@@ -1551,10 +1554,15 @@ namespace Soldavia
 
         private static void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            TextReader tr = new StreamReader(Path.GetTempPath() + @"\gz_verify");
-            string line = tr.ReadLine();
-            tr.Close();
-            if (line.StartsWith("SUCCESS"))
+            string line = null;
+            if (e.Error == null)
+            {
+                TextReader tr = new StreamReader(Path.GetTempPath() + @"\gz_verify");
+                line = tr.ReadLine();
+                tr.Close();
+            }
+            else Program.log.Log("Error: " + e.Error.Message);
+            if (line != null && line.StartsWith("SUCCESS"))
             {
                 Debug.WriteLine("SUCCESS!!!!11");
                 CheckLogin = true;
@@ -1583,7 +1591,7 @@ namespace Soldavia
 
         public static void SetupAccMatrix(int accNum, Vector3 plPos, float chrYaw)
         {
-            if (accNum > 0 && accNum <= accModels.Count + 1)
+            if (accNum > 0 && accNum <= accModels.Count)
             {
                 switch (accNum)
                 {

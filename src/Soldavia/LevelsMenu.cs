@@ -433,7 +433,7 @@ namespace Soldavia
                     e.LightingEnabled = false;
                     e.Projection = proj;
                     e.View = view;
-                    e.World = world * mesh.ParentBone.Transform;
+                    e.World = worldTransforms[mesh.ParentBone.Index] * world;
                 }
                 mesh.Draw();
             }

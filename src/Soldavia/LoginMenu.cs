@@ -332,7 +332,7 @@ namespace Soldavia
 
                     effect.Projection = proj;
                     effect.View = view;
-                    effect.World = world * mesh.ParentBone.Transform;
+                    effect.World = boneTransforms[mesh.ParentBone.Index] * world;
                 }
 
                 // Draw the mesh, using the effects set above.

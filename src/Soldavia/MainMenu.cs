@@ -263,7 +263,7 @@ namespace Soldavia
                     effect.LightingEnabled = false;
                     effect.Projection = proj;
                     effect.View = view;
-                    effect.World = world * mesh.ParentBone.Transform;
+                    effect.World = boneTransform[mesh.ParentBone.Index] * world;
                 }
                 mesh.Draw();
             }

@@ -28,6 +28,7 @@ namespace Soldavia
 		public Savegame(string FileName) // create a savegame with a set path
 		{
 			path = FileName;
+			zones.Clear();
 			FillZones();
 		}
 
@@ -187,12 +188,14 @@ namespace Soldavia
 			try
 			{
 				IFormatter formatter = new BinaryFormatter(); //create the Formatter. We'll format it to binary
-				stream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None); //create a file stream to the output file
+				stream = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None); //create a file stream to the output file
 				formatter.Serialize(stream, data); //serialize the Savedata
 			}
-			catch
+			catch (Exception e)
 			{
-				//we failed to save. Doh?
+				//we failed to save: tell the player, the progress is not on disk
+				Program.log.Log("Error while saving: " + e.Message);
+				Game1.scrMgr.MsgBox.Show("Error!", "Not saved!", 1);
 			}
 			finally
 			{
@@ -309,18 +312,18 @@ namespace Soldavia
                 Debug.WriteLine("Username: " + Game1.cfg[0]);
                 try
                 {
-                    Stream data = client.OpenRead(URL);
-                    StreamReader reader = new StreamReader(data);
-                    string s = "";
-                    s = reader.ReadLine();
-
-                    while (s != null)
+                    using (Stream data = client.OpenRead(URL))
                     {
-                        Debug.WriteLine(s);
+                        StreamReader reader = new StreamReader(data);
+                        string s = "";
                         s = reader.ReadLine();
-                    }
 
-                    data.Close();
+                        while (s != null)
+                        {
+                            Debug.WriteLine(s);
+                            s = reader.ReadLine();
+                        }
+                    }
                 }
                 catch (Exception e)
                 {
@@ -349,18 +352,18 @@ namespace Soldavia
 
                 try
                 {
-                    Stream data = client.OpenRead(URL);
-                    StreamReader reader = new StreamReader(data);
-                    string s = "";
-                    s = reader.ReadLine();
-
-                    while (s != null)
+                    using (Stream data = client.OpenRead(URL))
                     {
-                        Debug.WriteLine(s);
+                        StreamReader reader = new StreamReader(data);
+                        string s = "";
                         s = reader.ReadLine();
-                    }
 
-                    data.Close();
+                        while (s != null)
+                        {
+                            Debug.WriteLine(s);
+                            s = reader.ReadLine();
+                        }
+                    }
                 }
                 catch (Exception e)
                 {
@@ -389,18 +392,18 @@ namespace Soldavia
                 Debug.WriteLine("Username: " + Game1.cfg[0]);
                 try
                 {
-                    Stream data = client.OpenRead(URL);
-                    StreamReader reader = new StreamReader(data);
-                    string s = "";
-                    s = reader.ReadLine();
-
-                    while (s != null)
+                    using (Stream data = client.OpenRead(URL))
                     {
-
+                        StreamReader reader = new StreamReader(data);
+                        string s = "";
                         s = reader.ReadLine();
-                    }
 
-                    data.Close();
+                        while (s != null)
+                        {
+
+                            s = reader.ReadLine();
+                        }
+                    }
                 }
                 catch (Exception e)
                 {
@@ -514,6 +517,11 @@ namespace Soldavia
             string documentsPath = System.IO.Path.GetTempPath();
             downloading = false;
             Game1.cursor.Waiting = false;
+            if (e.Error != null)
+            {
+                Program.log.Log("Internet error: " + e.Error.Message);
+                return;
+            }
             XmlDocument document = new XmlDocument();
             document.Load(documentsPath + "\\top5.xm");
             top5 = ParseTop(document);

@@ -214,7 +214,7 @@ namespace Soldavia
                     Matrix.CreateTranslation(Vector3.Down * 855f
                     + Vector3.Forward * 200f));
 
-                base.GraphicsDevice.Clear(ClearOptions.Target,
+                base.GraphicsDevice.Clear(ClearOptions.DepthBuffer,
                     Color.Black, 1.0f, 0);
                 dirijabl.DrawBasic(view, proj, true);
 
@@ -244,12 +244,11 @@ namespace Soldavia
                             ScrH - 150f),
                             new Color(1f, 1f, 1f, v));
                 }
-                // Seconds is the 0-59 component of the total time, so this window repeats every
-                // minute. At 6.0 s n is 0.5; near 8 s it reaches about 1.5. Outside seconds 6 and
-                // 7 it stays 1.
+                // The logo fades in once, over the total time from 5 s to 7 s; the screen shows
+                // from 6.0 s, where n is 0.5, and n reaches 1 at 7 s. Otherwise it stays 1.
                 float n = 1f;
                 Game.Window.Title = gameTime.TotalGameTime.Seconds.ToString();
-                if (gameTime.TotalGameTime.Seconds > 5 && gameTime.TotalGameTime.Seconds <= 7)
+                if (gameTime.TotalGameTime.TotalSeconds > 5 && gameTime.TotalGameTime.TotalSeconds <= 7)
                 {
                     n = ((float)((gameTime.TotalGameTime.Seconds * 1000) + gameTime.TotalGameTime.Milliseconds - 5000f) / 2000f);
                 }
@@ -293,7 +292,7 @@ namespace Soldavia
 
                     effect.Projection = proj;
                     effect.View = view;
-                    effect.World = world * mesh.ParentBone.Transform;
+                    effect.World = transforms[mesh.ParentBone.Index] * world;
                 }
                 mesh.Draw();
             }

@@ -117,7 +117,7 @@ namespace Soldavia
                     (int)(txsize.X -
                     ((2f * (texSize.X) * scale))),
                     (int)(texSize.Y * scale)),
-                new Rectangle((int)texSize.Y - 1, 0, 1, (int)texSize.Y),
+                new Rectangle((int)texSize.X - 1, 0, 1, (int)texSize.Y),
                 Color.White);
 
             // The right cap is the whole texture flipped horizontally, so a single texture serves

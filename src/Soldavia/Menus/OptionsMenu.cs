@@ -286,7 +286,7 @@ namespace Soldavia.Menus
 
                     effect.Projection = proj;
                     effect.View = view;
-                    effect.World = world * mesh.ParentBone.Transform;
+                    effect.World = transforms[mesh.ParentBone.Index] * world;
                 }
                 mesh.Draw();
             }

@@ -238,7 +238,7 @@ namespace Soldavia.Menus
                 foreach (BasicEffect e in mesh.Effects)
                 {
                     e.View = view;
-                    e.World = world * mesh.ParentBone.Transform;
+                    e.World = transforms[mesh.ParentBone.Index] * world;
                     e.Projection = proj;
 
                     e.LightingEnabled = false;
