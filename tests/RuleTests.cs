@@ -119,10 +119,11 @@ namespace Soldavia.Tests
             File.WriteAllText("rule_bad", "not a save");
             Assert.Null(Savegame.Load("rule_bad"));
 
-            // A save that can't be written is told to the player.
+            // A new profile whose save can't be written is told to the player and played from memory.
             GameDriver g = GameDriver.Get();
             Directory.CreateDirectory("rule_dir");
-            g.Do(() => Savegame.Save(data, "rule_dir"));
+            g.Do(() => { Game1.HasInternet = false; Game1.PlayerSave = null; Game1.LoadSavegame("rule_dir"); });
+            Assert.NotNull(g.Get(() => Game1.PlayerSave));
             Assert.True(g.Get(() => Game1.scrMgr.MsgBox.Visible));
             Assert.Contains("Error while saving", g.Log);
             g.Click(430, 460);

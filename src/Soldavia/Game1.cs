@@ -1484,8 +1484,9 @@ namespace Soldavia
             {
                 BinarySavedata newSave = Savegame.DownloadSavegame(player);
                 Savegame.Save(newSave, player);
+                PlayerSave = newSave;
             }
-            PlayerSave = Savegame.Load(player);
+            PlayerSave = Savegame.Load(player) ?? PlayerSave;
         }
 
         public static void SaveConfig()
