@@ -104,20 +104,16 @@ namespace Soldavia.Tests
                 g.GoTo(State.Login);
                 Erase(g, 450, 390);
                 g.Type("onliner");
-                Erase(g, 450, 455);
-                g.Type("bad");
-                g.Click(480, 500);
-                g.Until(() => Game1.scrMgr.MsgBox.Visible);
-                Assert.Equal(State.Login, g.State);
-                g.Click(430, 460);
-
-                // An empty reply is refused as well.
-                Erase(g, 450, 455);
-                g.Type("none");
-                g.Click(480, 500);
-                g.Until(() => Game1.scrMgr.MsgBox.Visible);
-                Assert.Equal(State.Login, g.State);
-                g.Click(430, 460);
+                // A FAILED reply, then an empty one, is refused.
+                foreach (string refused in new[] { "bad", "none" })
+                {
+                    Erase(g, 450, 455);
+                    g.Type(refused);
+                    g.Click(480, 500);
+                    g.Until(() => Game1.scrMgr.MsgBox.Visible);
+                    Assert.Equal(State.Login, g.State);
+                    g.Click(430, 460);
+                }
 
                 Erase(g, 450, 455);
                 g.Type("pw");
