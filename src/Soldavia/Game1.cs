@@ -804,13 +804,11 @@ namespace Soldavia
             {
                 RequestFace = true;
                 Transforming = true;
-                RequestFace = true;
             }
             if (InputManager.IsRightMouseButtonClicked() && !Transforming)
             {
                 RequestFace = true;
                 Transforming = true;
-                RequestFace = true;
             }
             if (isBall)
                 chr.Body.Velocity = Vector3.Zero;
@@ -1166,11 +1164,9 @@ namespace Soldavia
                 view = Matrix.CreateLookAt(camPos, chrSphere.Body.Position + Vector3.Up * 2f, Vector3.Up);
                 view_static = Matrix.CreateLookAt(camPos - chrSphere.Body.Position, Vector3.Zero, Vector3.Up);
             }
-            KeyboardState state = Keyboard.GetState();
-
             Vector3 mv = Vector3.Zero;
             if (IsActive && !isFinished)
-                mv = this.UpdateInput(gameTime);
+                mv = UpdateInput(gameTime);
             if (IsActive && isFinished && InputManager.IsKeyTriggered(Keys.Escape))
             {
                 gameListener.StateOfGame = GameState.Levels;
@@ -1320,7 +1316,7 @@ namespace Soldavia
         {
             GraphicsDevice.RenderState.CullMode = CullMode.None;
             DrawModelNoLight(skybox, Matrix.CreateTranslation(chr.Body.Position + Vector3.Down * 700f));
-            base.GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Black, 1f, 0);
+            GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Black, 1f, 0);
             SetRenderStates();
             if (zone != "Virtual")
                 level.DrawLightMap(view, projection);
@@ -1378,7 +1374,7 @@ namespace Soldavia
         private void ReloadGame()
         {
             level = new BasicModel();
-            level.LoadModel(base.Content, "Levels/" + zone + "/0" + lvlNum.ToString() + "/" + zone + lvlNum.ToString());
+            level.LoadModel(Content, "Levels/" + zone + "/0" + lvlNum.ToString() + "/" + zone + lvlNum.ToString());
             level.MeasureModel();
             skybox = Content.Load<Model>("Skyboxes/" + zone + "/" + zone);
             if (zone == "Ice" || zone == "Rain")
@@ -1523,7 +1519,7 @@ namespace Soldavia
         {
             try
             {
-                using (TcpClient client = new System.Net.Sockets.TcpClient("www.google.com", 80))
+                using (TcpClient client = new TcpClient("www.google.com", 80))
                 {
                     client.Close();
                     return true;
@@ -1734,7 +1730,7 @@ namespace Soldavia
                     Vector3 normal = info.DirToBody0;
                     try
                     {
-                        if (this != null && (info.SkinInfo.Skin1.Owner != null && chrSphere.Body == info.SkinInfo.Skin1.Owner))
+                        if (info.SkinInfo.Skin1.Owner != null && chrSphere.Body == info.SkinInfo.Skin1.Owner)
                         {
                             Vector3.Negate(ref normal, out normal);
                         }
@@ -1796,13 +1792,13 @@ namespace Soldavia
             bloom = new BloomComponent(this);
             Components.Add(bloom);
             bloom.DrawOrder = 5000;
-            finishFire = new FinishFireParticleSystem(this, base.Content);
-            base.Components.Add(this.finishFire);
-            bnPart = new BonusParticleSystem(this, base.Content);
+            finishFire = new FinishFireParticleSystem(this, Content);
+            Components.Add(finishFire);
+            bnPart = new BonusParticleSystem(this, Content);
             Components.Add(bnPart);
-            firePt = new FireParticleSystem(this, base.Content);
+            firePt = new FireParticleSystem(this, Content);
             Components.Add(firePt);
-            gzBreath = new SmokePlumeParticleSystem(this, base.Content);
+            gzBreath = new SmokePlumeParticleSystem(this, Content);
             Components.Add(gzBreath);
             timer = new Soldavia.HUD.OnscreenTimer(this, new Vector2(scrW - 256, scrH - 128));
             Components.Add(timer);
@@ -1863,10 +1859,10 @@ namespace Soldavia
         protected override void LoadContent()
         {
             // Create a new SpriteBatch, which can be used to draw textures.
-            spriteBatch = new SpriteBatch(base.GraphicsDevice);
+            spriteBatch = new SpriteBatch(GraphicsDevice);
 
             level = new BasicModel();
-            level.LoadModel(base.Content, "Levels/" + zone + "/0" + lvlNum.ToString() + "/" + zone + lvlNum.ToString());
+            level.LoadModel(Content, "Levels/" + zone + "/0" + lvlNum.ToString() + "/" + zone + lvlNum.ToString());
             level.MeasureModel();
             accFnames.Add("hat_winter"); //winter hat // 0
             accFnames.Add("punk_v2"); //punk hat // 1
@@ -1895,19 +1891,19 @@ namespace Soldavia
             bnNames.Add("Pinecone"); bnNames.Add("Acorn"); bnNames.Add("Strawberry");
             bnNames.Add("Candle"); bnNames.Add("Chicken"); bnNames.Add("Axe");
             foreach (string s in bnNames)
-                bonusMdls.Add(base.Content.Load<Model>("Bonuses/" + s + "/" + s.ToLower()));
+                bonusMdls.Add(Content.Load<Model>("Bonuses/" + s + "/" + s.ToLower()));
 
-            crateModel = base.Content.Load<Model>("box");
-            bootscreen = base.Content.Load<Texture2D>("bootscreen1");
-            shadow_10 = base.Content.Load<Texture2D>("shadow_10");
-            jiglib = base.Content.Load<Texture2D>("jiglib");
-            snapItc = new TextureFont(base.Content, "snapitc");
-            snapItc_32 = new TextureFont(base.Content, "snapitc_32");
+            crateModel = Content.Load<Model>("box");
+            bootscreen = Content.Load<Texture2D>("bootscreen1");
+            shadow_10 = Content.Load<Texture2D>("shadow_10");
+            jiglib = Content.Load<Texture2D>("jiglib");
+            snapItc = new TextureFont(Content, "snapitc");
+            snapItc_32 = new TextureFont(Content, "snapitc_32");
 
             foreach (string s in accFnames)
             {
                 accModels.Add(new BasicModel());
-                accModels[accModels.Count - 1].LoadModel(base.Content, "Characters/Accesories/" + s);
+                accModels[accModels.Count - 1].LoadModel(Content, "Characters/Accesories/" + s);
             }
 
             mainSong = Content.Load<Song>("Audio/mainSong");
@@ -1940,24 +1936,24 @@ namespace Soldavia
             gameListener.StateOfGame = GameState.PressEnter;
             swiborgTex = Content.Load<Texture2D>("SWIBORG");
             chr_ball = new BasicModel();
-            chr_ball.LoadModel(base.Content, "Characters/basic_ball2");
+            chr_ball.LoadModel(Content, "Characters/basic_ball2");
             chr_ball.MeasureModel();
             chr_hands = new BasicModel();
-            chr_hands.LoadModel(base.Content, "Characters/basic_hands");
+            chr_hands.LoadModel(Content, "Characters/basic_hands");
             chr_hands.MeasureModel();
             chr_boot = new BasicModel();
-            chr_boot.LoadModel(base.Content, "Characters/basic_boot");
+            chr_boot.LoadModel(Content, "Characters/basic_boot");
             chr_boot.MeasureModel();
             cherryMdl = new BasicModel();
-            cherryMdl.LoadModel(base.Content, "Bonuses/Cherry/cherry");
+            cherryMdl.LoadModel(Content, "Bonuses/Cherry/cherry");
             cherryMdl.MeasureModel();
             bananaMdl = new BasicModel();
-            bananaMdl.LoadModel(base.Content, "Bonuses/Banana/banana");
+            bananaMdl.LoadModel(Content, "Bonuses/Banana/banana");
             bananaMdl.MeasureModel();
             orangeMdl = new BasicModel();
-            orangeMdl.LoadModel(base.Content, "Bonuses/Orange/orange");
+            orangeMdl.LoadModel(Content, "Bonuses/Orange/orange");
             orangeMdl.MeasureModel();
-            finishRing = base.Content.Load<Model>("finish_cyli4");
+            finishRing = Content.Load<Model>("finish_cyli4");
             finishTex = Content.Load<Texture2D>("HUD/finish");
             penalty = Content.Load<Texture2D>("HUD/penalty");
             clrTex = Content.Load<Texture2D>("Characters/gzColors");
@@ -1985,7 +1981,7 @@ namespace Soldavia
             _soundEffectsSoundBank = new SoundBank(_audioEngine, "Content\\Audio\\EffectsBank.xsb");
             _soundEffectsWaveBank = new WaveBank(_audioEngine, "Content\\Audio\\Effects.xwb");
             _audioEngine.Update();
-            tempBuff = new RenderTarget2D(base.GraphicsDevice, scrW, scrH, 0, SurfaceFormat.Color);
+            tempBuff = new RenderTarget2D(GraphicsDevice, scrW, scrH, 0, SurfaceFormat.Color);
             InitPhysics();
             #endregion
         }
@@ -2019,8 +2015,8 @@ namespace Soldavia
                 }
                 Weather.Active = zone == "Rain" || zone == "Ice";
 
-                this.bloom.Visible = bloooom;
-                this.UseFinishParticles = part;
+                bloom.Visible = bloooom;
+                UseFinishParticles = part;
 
                 if (zone == "Rain" || zone == "Ice")
                     Weather.Update();
@@ -2068,14 +2064,14 @@ namespace Soldavia
         {
             if (RequestFace)
                 UpdateFace();
-            base.GraphicsDevice.Clear(Microsoft.Xna.Framework.Graphics.Color.Black);
+            GraphicsDevice.Clear(Color.Black);
             if(gameTime.TotalGameTime.Seconds > 5)
                 ShowedBoot = true;
             if (gameTime.TotalGameTime.Seconds > 5 || ShowedBoot)
             {
                 if (gameListener.StateOfGame == GameState.InGame)
                 {
-                    this.DrawGame(gameTime);
+                    DrawGame(gameTime);
                 }
 
                 if (gameListener.StateOfGame == GameState.InGame)
