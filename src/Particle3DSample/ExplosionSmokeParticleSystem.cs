@@ -20,7 +20,7 @@ namespace Particle3DSample
 
 
         /// <summary>
-        /// Set the properties that will be used by ParticleCloud.
+        /// Set the properties that will be used by ParticleSystem.
         /// </summary>
         protected override void InitializeSettings(ParticleSettings settings)
         {
