@@ -33,23 +33,21 @@ namespace JigLibX.Collision
                 Type1)
             {
                 // swap
-                CollisionSkin tmpskin;
-                tmpskin = info.Skin0;
+                CollisionSkin tmpskin = info.Skin0;
                 info.Skin0 = info.Skin1;
                 info.Skin1 = tmpskin;
 
                 // The primitive indices are swapped together with the skins so that each index
                 // still refers to a primitive of its own skin.
-                int tmpind;
-                tmpind = info.IndexPrim0;
+                int tmpind = info.IndexPrim0;
                 info.IndexPrim0 = info.IndexPrim1;
                 info.IndexPrim1 = tmpind;
             }
 
-            // Despite the name, these hold each owner's old position. Contact points are stored
+            // These hold each owner's old position. Contact points are stored
             // relative to them, and a skin with no owner keeps world coordinates.
-            Vector3 orientation0 = info.Skin0.Owner != null ? info.Skin0.Owner.OldPosition : Vector3.Zero;
-            Vector3 orientation1 = info.Skin1.Owner != null ? info.Skin1.Owner.OldPosition : Vector3.Zero;
+            Vector3 body0Pos = info.Skin0.Owner != null ? info.Skin0.Owner.OldPosition : Vector3.Zero;
+            Vector3 body1Pos = info.Skin1.Owner != null ? info.Skin1.Owner.OldPosition : Vector3.Zero;
 
             Capsule capsule = info.Skin0.GetPrimitiveOldWorld(info.IndexPrim0) as Capsule;
             Capsule capsuleNew = info.Skin0.GetPrimitiveNewWorld(info.IndexPrim0) as Capsule;
@@ -59,7 +57,7 @@ namespace JigLibX.Collision
             unsafe
             {
                 // The pooled buffer is pinned for the pointer writes below and must be handed back
-                // at 115.
+                // at the end.
                 SmallCollPointInfo[] collPtInfo = DetectFunctor.SCPIStackAlloc();
                 fixed (SmallCollPointInfo* pCollPt = collPtInfo)
                 {
@@ -94,8 +92,8 @@ namespace JigLibX.Collision
                         // buffer only matters if more points are added later.
                         if (numPts < 10)
                         {
-                            pCollPt[numPts++] = new SmallCollPointInfo(pos - orientation0,
-                                                                       pos - orientation1, dist);
+                            pCollPt[numPts++] = new SmallCollPointInfo(pos - body0Pos,
+                                                                       pos - body1Pos, dist);
                         }
                         // The normal is summed even if the point was not stored, so the average
                         // still counts both ends.
@@ -117,8 +115,8 @@ namespace JigLibX.Collision
                         Vector3 pos = capsuleEnd - (capsule.Radius * heightmapEndNorm);
                         if (numPts < 10)
                         {
-                            pCollPt[numPts++] = new SmallCollPointInfo(pos - orientation0,
-                                                                       pos - orientation1, dist);
+                            pCollPt[numPts++] = new SmallCollPointInfo(pos - body0Pos,
+                                                                       pos - body1Pos, dist);
                         }
                         collPointNormAvg += heightmapEndNorm;
                     }

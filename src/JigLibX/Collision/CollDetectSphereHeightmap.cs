@@ -30,19 +30,17 @@ namespace JigLibX.Collision
                 Type1)
             {
                 // swap
-                CollisionSkin tmpskin;
-                tmpskin = info.Skin0;
+                CollisionSkin tmpskin = info.Skin0;
                 info.Skin0 = info.Skin1;
                 info.Skin1 = tmpskin;
 
-                int tmpind;
-                tmpind = info.IndexPrim0;
+                int tmpind = info.IndexPrim0;
                 info.IndexPrim0 = info.IndexPrim1;
                 info.IndexPrim1 = tmpind;
             }
 
-            Vector3 orientation0 = info.Skin0.Owner != null ? info.Skin0.Owner.OldPosition : Vector3.Zero;
-            Vector3 orientation1 = info.Skin1.Owner != null ? info.Skin1.Owner.OldPosition : Vector3.Zero;
+            Vector3 body0Pos = info.Skin0.Owner != null ? info.Skin0.Owner.OldPosition : Vector3.Zero;
+            Vector3 body1Pos = info.Skin1.Owner != null ? info.Skin1.Owner.OldPosition : Vector3.Zero;
 
             Sphere sphere = info.Skin0.GetPrimitiveOldWorld(info.IndexPrim0) as Sphere;
             Sphere sphereNew = info.Skin0.GetPrimitiveNewWorld(info.IndexPrim0) as Sphere;
@@ -65,8 +63,7 @@ namespace JigLibX.Collision
                 Vector3 position = sphere.Position - (sphere.Radius * heightmapNewOutNormal);
                 // This single point lives on this method's stack, so CollisionNotify must not keep
                 // the pointer after it returns.
-                SmallCollPointInfo collPtInfo;
-                collPtInfo = new SmallCollPointInfo(position - orientation0, position - orientation1, dist);
+                SmallCollPointInfo collPtInfo = new SmallCollPointInfo(position - body0Pos, position - body1Pos, dist);
 
                 collisionFunctor.CollisionNotify(ref info, ref heightmapNewOutNormal, &collPtInfo, 1);
 

@@ -16,7 +16,7 @@ namespace JigLibX.Collision
    /// </summary>
    public class CollDetectSpherePlane : DetectFunctor
     {       
-        public CollDetectSpherePlane() : base("SpherePlane", 5, 4)
+        public CollDetectSpherePlane() : base("SpherePlane", (int)JPrimitiveType.Sphere, (int)JPrimitiveType.Plane)
         { }
 
         /// <summary>

@@ -33,9 +33,6 @@ namespace JigLibX.Geometry
         /// </summary>
         public float MassOrDensity;
 
-        /// <summary>
-        /// A struct constructor must assign every field before returning.
-        /// </summary>
         public PrimitiveProperties(MassDistributionEnum massDistribution, MassTypeEnum massType, float massOrDensity)
         {
             MassDistribution = massDistribution;

@@ -88,8 +88,7 @@ namespace JigLibX.Math
         /// </summary>
         public static Transform Multiply(Transform lhs, Transform rhs)
         {
-            Transform transform;
-            transform = new Transform();
+            Transform transform = new Transform();
 
             // rhs.Orientation*lhs.Orientation applies rhs's rotation, then lhs's. The position is
             // lhs rotating rhs's position, plus lhs's position. With lhs at (1,0,0) turned 90°

@@ -32,8 +32,7 @@ namespace JigLibX.Math
         /// </summary>
         public static TransformRate Add(TransformRate rate1, TransformRate rate2)
         {
-            TransformRate rate;
-            rate = new TransformRate();
+            TransformRate rate = new TransformRate();
             Vector3.Add(ref rate1.Velocity, ref rate2.Velocity, out rate.Velocity);
             Vector3.Add(ref rate1.AngularVelocity, ref rate2.AngularVelocity, out rate.AngularVelocity);
 

@@ -43,7 +43,7 @@ namespace JigLibX.Physics
 			        processCollDetect &= skin1.OnCollisionEvent(skin1, skin0);
 		        }
 
-		        if (processCollDetect == true)
+		        if (processCollDetect)
 		        {
 			        // given skin 0 is colliding with skin 1
 			        collInfo = CollisionInfo.GetCollisionInfo(
@@ -70,7 +70,7 @@ namespace JigLibX.Physics
 			        processCollDetect &= skin0.OnCollisionEvent(skin0, skin1);
 		        }
 
-		        if (processCollDetect == true)
+		        if (processCollDetect)
 		        {
 			        // Here skin1 is the owned side, so the direction is negated to point towards
 			        // skin1 instead of skin0.

@@ -26,7 +26,7 @@ namespace JigLibX.Physics
             // With no current system, the flag stays false, so a later call can still register the
             // controller.
             if (PhysicsSystem.CurrentPhysicsSystem == null) { return; }
-            if (this.controllerEnabled == true) { return; }
+            if (this.controllerEnabled) { return; }
 
             this.controllerEnabled = true;
             PhysicsSystem.CurrentPhysicsSystem.AddController(this);
@@ -39,7 +39,7 @@ namespace JigLibX.Physics
         {
             // Disabling without a current system leaves the flag unchanged.
             if (PhysicsSystem.CurrentPhysicsSystem == null) { return; }
-            if (this.controllerEnabled == false) { return; }
+            if (!this.controllerEnabled) { return; }
 
             this.controllerEnabled = false;
             PhysicsSystem.CurrentPhysicsSystem.RemoveController(this);

@@ -20,13 +20,13 @@ namespace JigLibX.Physics
             // Skins without an owner never count. Neither does the predicate's own body, even when
             // that body is inactive.
             if (skin0.Owner != null && skin0.Owner != this.body && 
-                skin0.Owner.IsActive == false)
+                !skin0.Owner.IsActive)
             {
                 return true;
             }
 
             if (skin1.Owner != null && skin1.Owner != this.body && 
-                skin1.Owner.IsActive == false)
+                !skin1.Owner.IsActive)
             {
                 return true;
             }

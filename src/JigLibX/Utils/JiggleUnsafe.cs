@@ -31,11 +31,11 @@ namespace JigLibX.Utils
         /// </summary>
         static public Vector3 Get(Matrix mat, int index)
         {
-            float* oo = &mat.M11;
+            float* p = &mat.M11;
             // The offset is index floats, then index Vector3s more, 4*index floats in all. Index 0
             // gives M11..M13, 1 gives M21..M23, 3 gives M41..M43. The index must stay within 0-3.
-            oo += index;
-            return ((Vector3*)oo)[index];
+            p += index;
+            return ((Vector3*)p)[index];
         }
 
         /// <summary>
@@ -43,11 +43,11 @@ namespace JigLibX.Utils
         /// </summary>
         static public Vector3 Get(ref Matrix mat, int index)
         {
-            fixed (float* oo = &mat.M11)
+            fixed (float* p = &mat.M11)
             {
                 // Same 4*index float offset as the by-value overload: the first three values of
                 // the given row.
-                return ((Vector3*)(oo + index))[index];
+                return ((Vector3*)(p + index))[index];
             }
         }
 
@@ -56,9 +56,9 @@ namespace JigLibX.Utils
         /// </summary>
         static public void Get(ref Matrix mat, int index, out Vector3 vec)
         {
-            fixed (float* oo = &mat.M11)
+            fixed (float* p = &mat.M11)
             {
-                vec = ((Vector3*)(oo + index))[index];
+                vec = ((Vector3*)(p + index))[index];
             }
         }
     }
