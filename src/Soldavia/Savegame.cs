@@ -48,24 +48,23 @@ namespace Soldavia
 
         public static void GEN_DEC_SQL()
         {
-            List<String> colors = new List<string>();
-            colors.Add("Architect");
-            colors.Add("Castle");
-            colors.Add("City");
-            colors.Add("Forest");
-            colors.Add("Ice");
-            colors.Add("Lava");
-            colors.Add("Rain");
-            colors.Add("Space");
-            colors.Add("Tropical");
-            colors.Add("Virtual");
+            List<String> zoneNames = new List<string>();
+            zoneNames.Add("Architect");
+            zoneNames.Add("Castle");
+            zoneNames.Add("City");
+            zoneNames.Add("Forest");
+            zoneNames.Add("Ice");
+            zoneNames.Add("Lava");
+            zoneNames.Add("Rain");
+            zoneNames.Add("Space");
+            zoneNames.Add("Tropical");
+            zoneNames.Add("Virtual");
 
             string output = "";
 
             for(int i = 0; i < 10; i++)
             {
-                string lower = colors[i];
-                output += lower.ToLower() + ", ";
+                output += zoneNames[i].ToLower() + ", ";
             }   
             Debug.WriteLine(output);
         }
@@ -144,8 +143,7 @@ namespace Soldavia
             FillZones();
             if (data.scores != null)
             {
-                int tmp = data.scores[zones[zone]] + scoreToAdd;
-                data.scores[zones[zone]] = tmp;
+                data.scores[zones[zone]] += scoreToAdd;
 
             }
         } 
@@ -195,7 +193,7 @@ namespace Soldavia
 			{
 				//we failed to save: tell the player, the progress is not on disk
 				Program.log.Log("Error while saving: " + e.Message);
-				Game1.scrMgr.MsgBox.Show("Error!", "Not saved!", 1);
+				Game1.scrMgr.MsgBox.Show("Error!", "Not saved!", MsgBox.Error);
 			}
 			finally
 			{
@@ -252,7 +250,7 @@ namespace Soldavia
                 try
                 {
                     document = new XmlDocument();
-                    Debug.WriteLine(document.InnerXml.ToString());
+                    Debug.WriteLine(document.InnerXml);
                     document.Load(URL);
                     foreach (KeyValuePair<String, byte> z in zones)
                     {
@@ -290,7 +288,7 @@ namespace Soldavia
                     MsgBoxContent.Add("connection!");
                     MsgBoxContent.Add("Certain options");
                     MsgBoxContent.Add("unavalaible.");
-                    Game1.scrMgr.MsgBox.Show("No Internet!", MsgBoxContent, 3);
+                    Game1.scrMgr.MsgBox.Show("No Internet!", MsgBoxContent, MsgBox.Warning);
                     Game1.Logged = false;
                     Game1.HasInternet = false;
                 }
@@ -315,8 +313,7 @@ namespace Soldavia
                     using (Stream data = client.OpenRead(URL))
                     {
                         StreamReader reader = new StreamReader(data);
-                        string s = "";
-                        s = reader.ReadLine();
+                        string s = reader.ReadLine();
 
                         while (s != null)
                         {
@@ -333,7 +330,7 @@ namespace Soldavia
                     MsgBoxContent.Add("connection!");
                     MsgBoxContent.Add("Certain options");
                     MsgBoxContent.Add("unavalaible.");
-                    Game1.scrMgr.MsgBox.Show("No Internet!", MsgBoxContent, 3);
+                    Game1.scrMgr.MsgBox.Show("No Internet!", MsgBoxContent, MsgBox.Warning);
                     Game1.Logged = false;
                     Game1.HasInternet = false;
 
@@ -355,8 +352,7 @@ namespace Soldavia
                     using (Stream data = client.OpenRead(URL))
                     {
                         StreamReader reader = new StreamReader(data);
-                        string s = "";
-                        s = reader.ReadLine();
+                        string s = reader.ReadLine();
 
                         while (s != null)
                         {
@@ -372,7 +368,7 @@ namespace Soldavia
                     MsgBoxContent.Add("connection!");
                     MsgBoxContent.Add("Certain options");
                     MsgBoxContent.Add("unavalaible.");
-                    Game1.scrMgr.MsgBox.Show("No Internet!", MsgBoxContent, 3);
+                    Game1.scrMgr.MsgBox.Show("No Internet!", MsgBoxContent, MsgBox.Warning);
                     Game1.Logged = false;
                     Game1.HasInternet = false;
                     Program.log.Log("Internet error: " + e.Message);   
@@ -395,8 +391,7 @@ namespace Soldavia
                     using (Stream data = client.OpenRead(URL))
                     {
                         StreamReader reader = new StreamReader(data);
-                        string s = "";
-                        s = reader.ReadLine();
+                        string s = reader.ReadLine();
 
                         while (s != null)
                         {
@@ -412,7 +407,7 @@ namespace Soldavia
                     MsgBoxContent.Add("connection!");
                     MsgBoxContent.Add("Certain options");
                     MsgBoxContent.Add("unavalaible.");
-                    Game1.scrMgr.MsgBox.Show("No Internet!", MsgBoxContent, 3);
+                    Game1.scrMgr.MsgBox.Show("No Internet!", MsgBoxContent, MsgBox.Warning);
                     Game1.Logged = false;
                     Game1.HasInternet = false;
                     Program.log.Log("Internet error: " + e.Message);
@@ -440,7 +435,7 @@ namespace Soldavia
                     Debug.WriteLine("Addind event handler to cclient");
                     cclient.DownloadFileCompleted += new AsyncCompletedEventHandler(client_GotTop);
                     Debug.WriteLine("Starting download");
-                    cclient.DownloadFileAsync(new Uri("http://scores.example/get_top5.php?zone=" + zone.ToLower() + "&level=" + level + "&format=xml"), System.IO.Path.GetTempPath() + "\\top5.xm");
+                    cclient.DownloadFileAsync(new Uri("http://scores.example/get_top5.php?zone=" + zone.ToLower() + "&level=" + level + "&format=xml"), Path.GetTempPath() + "\\top5.xm");
                     Debug.WriteLine("Changing vars");
                     lastFileDownloaded = "top5";
                     downloading = true;
@@ -453,7 +448,7 @@ namespace Soldavia
             }
             catch (Exception ex)
             {
-                Game1.scrMgr.MsgBox.Show("Error!" + ex.Message.ToString(), ex.Message.ToString(), 1);
+                Game1.scrMgr.MsgBox.Show("Error!" + ex.Message, ex.Message, MsgBox.Error);
             }
             
             
@@ -462,20 +457,20 @@ namespace Soldavia
         public static void SubmitData(BinarySavedata data, string zone, int level, int score, int money, float time)
         {
             client = new WebClient();
-            int skinToPost = 0;
+            int zoneIndex = 0;
             switch(zone.ToLower())
             {
-                case "ice" : skinToPost = 1; break;
-                case "lava" : skinToPost = 2; break;
-                case "space" : skinToPost = 3; break;
-                case "virtual" : skinToPost = 4; break;
-                case "architect" : skinToPost = 5; break;
-                case "rain" : skinToPost = 6; break;
-                case "city" : skinToPost = 7; break;
-                case "forest" : skinToPost = 8; break;
-                case "castle" : skinToPost = 9; break;
+                case "ice" : zoneIndex = 1; break;
+                case "lava" : zoneIndex = 2; break;
+                case "space" : zoneIndex = 3; break;
+                case "virtual" : zoneIndex = 4; break;
+                case "architect" : zoneIndex = 5; break;
+                case "rain" : zoneIndex = 6; break;
+                case "city" : zoneIndex = 7; break;
+                case "forest" : zoneIndex = 8; break;
+                case "castle" : zoneIndex = 9; break;
             }
-            if (data.lvls[skinToPost] <= level) data.lvls[skinToPost] ++;
+            if (data.lvls[zoneIndex] <= level) data.lvls[zoneIndex] ++;
             string postlvl = "";
             for (int n = 0; n < 10; n++)
             {
@@ -490,7 +485,7 @@ namespace Soldavia
                     File.Delete(Path.GetTempPath() + "\\gz_data_submit");
                 }
                 client.DownloadFileCompleted += new AsyncCompletedEventHandler(client_GotFile);
-                client.DownloadFileAsync(new Uri("http://scores.example/submit_data.php?zone=" + zone.ToLower() + "&level=" + level.ToString() + "&money=" + money.ToString() + "&time=" + replaced + "&score=" + score + "&name=" + Game1.cfg[0] + "&verify=" + GenerateVerify() + "&lvls=" + postlvl), System.IO.Path.GetTempPath() + "\\gz_data_submit");
+                client.DownloadFileAsync(new Uri("http://scores.example/submit_data.php?zone=" + zone.ToLower() + "&level=" + level.ToString() + "&money=" + money.ToString() + "&time=" + replaced + "&score=" + score + "&name=" + Game1.cfg[0] + "&verify=" + GenerateVerify() + "&lvls=" + postlvl), Path.GetTempPath() + "\\gz_data_submit");
                 lastFileDownloaded = "gz_data_submit";
                 downloading = true;
                 Game1.cursor.Waiting = true;
@@ -514,7 +509,7 @@ namespace Soldavia
         private static void client_GotTop(object sender, AsyncCompletedEventArgs e)
         {
             Debug.WriteLine("Got Top5!");
-            string documentsPath = System.IO.Path.GetTempPath();
+            string tempPath = Path.GetTempPath();
             downloading = false;
             Game1.cursor.Waiting = false;
             if (e.Error != null)
@@ -523,9 +518,9 @@ namespace Soldavia
                 return;
             }
             XmlDocument document = new XmlDocument();
-            document.Load(documentsPath + "\\top5.xm");
+            document.Load(tempPath + "\\top5.xm");
             top5 = ParseTop(document);
-            File.Delete(documentsPath + "\\top5.xm");
+            File.Delete(tempPath + "\\top5.xm");
         }
         
         public static Dictionary<String, Single> ParseTop(XmlDocument document)
