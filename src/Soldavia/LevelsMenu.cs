@@ -96,11 +96,10 @@ namespace Soldavia
 
         protected override void LoadContent()
         {
-            DateTime lg = new DateTime();
-            lg = DateTime.Now;
+            DateTime now = DateTime.Now;
             // Uses local time, with strict bounds, so the tropical sky shows from 07:00 to 17:59
             // and the space sky shows otherwise, including at hours 6 and 18.
-            if (lg.Hour < 18 && lg.Hour > 6)
+            if (now.Hour < 18 && now.Hour > 6)
             {
                 skybox = Game.Content.Load<Model>("Skyboxes/Tropical/Tropical");
             }
@@ -330,7 +329,7 @@ namespace Soldavia
             DrawModelNoLight(skybox,
                 Matrix.CreateScale(1.0f) *
                 Matrix.CreateRotationY(rot) *
-                Matrix.CreateTranslation(Vector3.Down * 855 + Vector3.Forward * (200)));
+                Matrix.CreateTranslation(Vector3.Down * 855 + Vector3.Forward * 200));
             GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
 
             dirijabl.DrawBasic(view, proj, true);

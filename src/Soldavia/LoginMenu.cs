@@ -79,14 +79,13 @@ namespace Soldavia
         {
             // Only hours 7 to 17 use the tropical sky; 6 and 18 count as night and load the space
             // sky.
-            DateTime n = DateTime.Now;
-            int hour = n.Hour;
+            int hour = DateTime.Now.Hour;
             if (hour < 18 && hour > 6)
                 skybox = Game.Content.Load<Model>(
-                    ("Skyboxes/Tropical/Tropical")); //Skybox
+                    "Skyboxes/Tropical/Tropical"); //Skybox
             else
                 skybox = Game.Content.Load<Model>(
-                    ("Skyboxes/Space/Space")); //Skybox
+                    "Skyboxes/Space/Space"); //Skybox
 
             soldaviaLogo = Game.Content.Load<Texture2D>("Textures/Menus/Soldavia_beta");
             logBack = Game.Content.Load<Texture2D>("Textures/Menus/LoginMenu/logBack");
@@ -140,9 +139,9 @@ namespace Soldavia
 
                 Game1.RequestFace = true;
             }
-            catch (Exception u)
+            catch (Exception ex)
             {
-                Program.log.Log("Error: " + u.ToString());
+                Program.log.Log("Error: " + ex.ToString());
             }
         }
 
@@ -178,9 +177,9 @@ namespace Soldavia
 
                     Game1.RequestFace = true;
                 }
-                catch (Exception u)
+                catch (Exception ex)
                 {
-                    Program.log.Log("Error: " + u.ToString());
+                    Program.log.Log("Error: " + ex.ToString());
                 }
             }
 
@@ -211,16 +210,16 @@ namespace Soldavia
 
                     Game1.RequestFace = true;
                 }
-                catch (Exception u)
+                catch (Exception ex)
                 {
-                    Program.log.Log("Error: " + u.ToString());
+                    Program.log.Log("Error: " + ex.ToString());
                 }
             }
         }
 
         public override void Update(GameTime gameTime)
         {
-            if (this.Visible)
+            if (Visible)
             {
                     // At 0.001 radians per update, one full turn takes about 6283 updates, roughly
                     // 105 seconds at 60 updates per second.
@@ -240,7 +239,7 @@ namespace Soldavia
                     // the key does not repeat it.
                     if (prevKey.IsKeyUp(Keys.Escape) && currKey.IsKeyDown(Keys.Escape))
                     {
-                        this.Game.Exit();
+                        Game.Exit();
                     }
 
                     if (Game1.CheckLogin)
@@ -251,7 +250,7 @@ namespace Soldavia
 
             // Input is gated by ButtonsActive alone, so the boxes and buttons still update while
             // the menu is hidden.
-            if (this.ButtonsActive)
+            if (ButtonsActive)
             {
                 username.Update(gameTime);
                 password.Update(gameTime);
@@ -265,7 +264,7 @@ namespace Soldavia
 
         public override void Draw(GameTime gameTime)
         {
-            if (this.Visible)
+            if (Visible)
             {
 
                 // Rotation comes before translation, so the sky spins about its own Y axis before

@@ -79,11 +79,11 @@ namespace Soldavia
             int h = time.Hour;
             if (h < 18 && h > 6)
             {
-                skybox = base.Game.Content.Load<Model>("Skyboxes/Tropical/Tropical");
+                skybox = Game.Content.Load<Model>("Skyboxes/Tropical/Tropical");
             }
             else
             {
-                skybox = base.Game.Content.Load<Model>("Skyboxes/Space/Space");
+                skybox = Game.Content.Load<Model>("Skyboxes/Space/Space");
             }
 
             soldaviaLogo = Game.Content.Load<Texture2D>(
@@ -94,18 +94,18 @@ namespace Soldavia
 
             //Model
             dirijabl = new GaldeNia.BasicModel();
-            dirijabl.LoadModel(base.Game.Content, "dirijabl");
+            dirijabl.LoadModel(Game.Content, "dirijabl");
             dirijabl.MeasureModel();
           //  cameras
 
             proj = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45),
-                (float)((float)ScrW / (float)ScrH), 0.1f, 10000f);
+                (float)ScrW / ScrH, 0.1f, 10000f);
             // The camera sits 75 units along +Z and looks at the origin, where the airship path
             // passes.
             view = Matrix.CreateLookAt(Vector3.Backward * 75f,
                 Vector3.Zero, Vector3.Up);
 
-            evralin = new Button(base.Game, Game.Content.Load<Texture2D>(
+            evralin = new Button(Game, Game.Content.Load<Texture2D>(
                 "Textures/Menus/evralin"), Vector2.Zero, this);
             // The button is placed 256 px above the bottom edge of the screen.
             evralin.Position = new Vector2(0f, ScrH - 256);
@@ -131,7 +131,7 @@ namespace Soldavia
         {
             // Animation and input run only while visible. Visibility is recomputed below from the
             // game state, so a state change takes effect on the next update.
-            if (base.Visible)
+            if (Visible)
             {
                 // Counts 0 to 120. Draw fades the prompt in over 0 to 59 and out over 60 to 120.
                 blinking++;
@@ -177,7 +177,7 @@ namespace Soldavia
                 // Escape reacts only to a press edge, using this menu's own key states.
                 if (prevKey.IsKeyUp(Keys.Escape) && currKey.IsKeyDown(Keys.Escape))
                 {
-                    base.Game.Exit();
+                    Game.Exit();
                 }
 
                 disp++;
@@ -196,68 +196,68 @@ namespace Soldavia
 
             if (Game1.gameListener.StateOfGame == Game1.GameState.PressEnter)
             {
-                base.Visible = true;
+                Visible = true;
             }
             else
             {
-                base.Visible = false;
+                Visible = false;
             }
             base.Update(gameTime);
         }
 
         public override void Draw(GameTime gameTime)
         {
-            if (base.Visible)
+            if (Visible)
             {
                 DrawModelNoLight(skybox, Matrix.CreateScale(1f) *
                     Matrix.CreateRotationY(rot) *
                     Matrix.CreateTranslation(Vector3.Down * 855f
                     + Vector3.Forward * 200f));
 
-                base.GraphicsDevice.Clear(ClearOptions.DepthBuffer,
+                GraphicsDevice.Clear(ClearOptions.DepthBuffer,
                     Color.Black, 1.0f, 0);
                 dirijabl.DrawBasic(view, proj, true);
 
                 base.Draw(gameTime);
 
-                SpriteBatch x = ((Game1)Game).SpriteBatch;
-                x.Begin(SpriteBlendMode.AlphaBlend,
+                SpriteBatch sb = ((Game1)Game).SpriteBatch;
+                sb.Begin(SpriteBlendMode.AlphaBlend,
                     SpriteSortMode.Deferred,
                     SaveStateMode.SaveState);
                 // Alpha is blinking/60, rising from 0 to about 0.98. In the second half it falls
                 // back, so blinking 90 gives 0.5.
                 if (blinking < 60)
                 {
-                    float v = ((float)blinking / 60f);
-                    x.Draw(pressEnter,
+                    float alpha = blinking / 60f;
+                    sb.Draw(pressEnter,
                         new Vector2(
                             (ScrW - pressEnter.Width) / 2,
                            ScrH - 150f),
-                           new Color(1f, 1f, 1f, v));
+                           new Color(1f, 1f, 1f, alpha));
                 }
                 if (blinking >= 60)
                 {
-                    float v = ((float)(blinking - 60) / 60f);
-                    v = 1f - v;
-                    x.Draw(pressEnter,
+                    float alpha = (blinking - 60) / 60f;
+                    alpha = 1f - alpha;
+                    sb.Draw(pressEnter,
                         new Vector2((ScrW - pressEnter.Width) / 2,
                             ScrH - 150f),
-                            new Color(1f, 1f, 1f, v));
+                            new Color(1f, 1f, 1f, alpha));
                 }
                 // The logo fades in once, over the total time from 5 s to 7 s; the screen shows
-                // from 6.0 s, where n is 0.5, and n reaches 1 at 7 s. Otherwise it stays 1.
-                float n = 1f;
+                // from 6.0 s, where logoAlpha is 0.5, and logoAlpha reaches 1 at 7 s. Otherwise it stays 1.
+                float logoAlpha = 1f;
                 Game.Window.Title = gameTime.TotalGameTime.Seconds.ToString();
                 if (gameTime.TotalGameTime.TotalSeconds > 5 && gameTime.TotalGameTime.TotalSeconds <= 7)
                 {
-                    n = ((float)((gameTime.TotalGameTime.Seconds * 1000) + gameTime.TotalGameTime.Milliseconds - 5000f) / 2000f);
+                    logoAlpha = (gameTime.TotalGameTime.Seconds * 1000 + gameTime.TotalGameTime.Milliseconds - 5000f) / 2000f;
                 }
-                x.Draw(
+                sb.Draw(
                     soldaviaLogo,
                     new Vector2(
-                        (float)((ScrW - soldaviaLogo.Width) / 2), 100f),
-                        new Color(1f,1f,1f,n));
-                x.End();
+                        (ScrW - soldaviaLogo.Width) / 2, 100f),
+                        new Color(1f,1f,1f,logoAlpha));
+                sb.End();
 
                 evralin.Draw(gameTime);
             }
@@ -269,7 +269,7 @@ namespace Soldavia
         /// </summary>
         protected virtual void EvraLinClicked(object sender, EventArgs e)
         {
-            base.Game.Exit();
+            Game.Exit();
             Process.Start("openraw.exe");
         }
 

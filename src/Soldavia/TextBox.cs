@@ -30,7 +30,7 @@ namespace Soldavia
 
         private Vector2 pos = Vector2.Zero;
         private Vector2 texSize = Vector2.Zero;
-        private Vector2 txsize = Vector2.Zero;
+        private Vector2 boxSize = Vector2.Zero;
         private Texture2D curs;
         private TextureFont snapItc;
 
@@ -73,7 +73,7 @@ namespace Soldavia
             texSize.Y = texture.Height;
             btnTex = texture;
             btnOwner = owner;
-            txsize = size;
+            boxSize = size;
             // Loaded in the constructor, so the caret texture and font exist before the first Draw
             // even if Initialize is never called.
             LoadContent();
@@ -95,13 +95,13 @@ namespace Soldavia
         {
             // The caps are scaled to the box height. For example, a 16x32 texture in a box 48 high
             // gives scale 1.5, so each cap is drawn 24x48.
-            float scale = txsize.Y / texSize.Y;
-            SpriteBatch x = ((Game1)(Game)).SpriteBatch;
-            x.Begin(SpriteBlendMode.AlphaBlend,
+            float scale = boxSize.Y / texSize.Y;
+            SpriteBatch sb = ((Game1)Game).SpriteBatch;
+            sb.Begin(SpriteBlendMode.AlphaBlend,
                 SpriteSortMode.Deferred,
                 SaveStateMode.SaveState);
 
-            x.Draw(btnTex,
+            sb.Draw(btnTex,
                 new Rectangle((int)pos.X,
                     (int)pos.Y,
                     (int)(texSize.X * scale),
@@ -111,32 +111,32 @@ namespace Soldavia
             // Stretches a one-pixel-wide column of the texture across the gap between the caps.
             // The gap is the box width minus two cap widths, so a 200 wide box with 24 wide caps
             // gives 152.
-            x.Draw(btnTex,
-                new Rectangle((int)pos.X + (int)((texSize.X) * scale),
+            sb.Draw(btnTex,
+                new Rectangle((int)pos.X + (int)(texSize.X * scale),
                     (int)pos.Y,
-                    (int)(txsize.X -
-                    ((2f * (texSize.X) * scale))),
+                    (int)(boxSize.X -
+                    2f * texSize.X * scale),
                     (int)(texSize.Y * scale)),
                 new Rectangle((int)texSize.X - 1, 0, 1, (int)texSize.Y),
                 Color.White);
 
             // The right cap is the whole texture flipped horizontally, so a single texture serves
             // both ends.
-            x.Draw(btnTex,
-                new Rectangle((int)pos.X + (int)(txsize.X - (texSize.X * scale)),
+            sb.Draw(btnTex,
+                new Rectangle((int)pos.X + (int)(boxSize.X - (texSize.X * scale)),
                     (int)pos.Y,
                     (int)(texSize.X * scale),
                     (int)(texSize.Y * scale)),
-                new Rectangle(0, 0, (int)(texSize.X), (int)(texSize.Y)),
+                new Rectangle(0, 0, (int)texSize.X, (int)texSize.Y),
                 Color.White,
                 MathHelper.ToRadians(0f),
                 new Vector2(0, 0),
                 SpriteEffects.FlipHorizontally,
                 0);
-            string ast = "";
+            string asterisks = "";
             if (!password)
             {
-                snapItc.DrawString(x, text,
+                snapItc.DrawString(sb, text,
                     new Vector2(pos.X + 5f, pos.Y + 3f), Color.White);
             }
             else
@@ -144,9 +144,9 @@ namespace Soldavia
                 // One asterisk per character, so the length shows but the content does not.
                 for (int i = 0; i < text.Length; i++)
                 {
-                    ast += "*";
+                    asterisks += "*";
                 }
-                snapItc.DrawString(x, ast,
+                snapItc.DrawString(sb, asterisks,
                     new Vector2(pos.X + 5f, pos.Y + 3f), Color.White);    
             }
 
@@ -154,11 +154,11 @@ namespace Soldavia
             // displayed, asterisks in password mode, so it sits right after the visible text.
             if (blink <= 50 && focus)
             {
-                x.Draw(curs, new Vector2(pos.X + 5f + 
-                    snapItc.MeasureString(password ? ast : text), pos.Y),
+                sb.Draw(curs, new Vector2(pos.X + 5f + 
+                    snapItc.MeasureString(password ? asterisks : text), pos.Y),
                     Color.White);
             }
-            x.End();
+            sb.End();
             base.Draw(gameTime);
         }
 
@@ -171,7 +171,7 @@ namespace Soldavia
             }
             // Input is read only while enabled, the owning menu is visible and the game window is
             // active.
-            if (this.Enabled && btnOwner.Visible && Game.IsActive)
+            if (Enabled && btnOwner.Visible && Game.IsActive)
             {
                 if (InputManager.IsLeftMouseButtonClicked())
                 {
@@ -181,10 +181,10 @@ namespace Soldavia
                     Rectangle mouse = new Rectangle(
                         InputManager.CurrentMousePosition.X,
                         InputManager.CurrentMousePosition.Y, 10, 10);
-                    Rectangle button = new Rectangle((int)pos.X, (int)pos.Y,
-                        (int)txsize.X, (int)txsize.Y);
+                    Rectangle box = new Rectangle((int)pos.X, (int)pos.Y,
+                        (int)boxSize.X, (int)boxSize.Y);
 
-                    focus = mouse.Intersects(button);
+                    focus = mouse.Intersects(box);
                 }
                 CheckInput();
             }
@@ -305,8 +305,8 @@ namespace Soldavia
 
         public Vector2 Size
         {
-            get { return txsize; }
-            set { txsize = value; }
+            get { return boxSize; }
+            set { boxSize = value; }
         }
     }
 }
