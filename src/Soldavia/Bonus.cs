@@ -67,7 +67,7 @@ namespace Soldavia
         {
             // IsVisible is cleared on collection, so each bonus is counted, sounded and burst only
             // once.
-            if (Vector3.Distance(Game1.plPos, position) < 22f && IsVisible == true)        //collectimg esle sounds
+            if (Vector3.Distance(Game1.plPos, position) < 22f && IsVisible)        //collectimg esle sounds
             {
                 // Type 0 counts a cherry, 1 a banana and 2 an orange; any other type still plays
                 // the sound and burst but counts nothing.
@@ -95,7 +95,7 @@ namespace Soldavia
         public void DrawBonus()
         {
             // Hidden bonuses neither draw nor advance their rotation.
-            if (IsVisible == true)
+            if (IsVisible)
             {
                 // The angle advances 0.02 per draw call, about 315 calls per turn, so speed
                 // follows the draw rate. The bob, sin(rot * 3) * 3, rises and falls three times

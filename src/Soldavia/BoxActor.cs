@@ -62,11 +62,11 @@ namespace Soldavia
             // SetMass returns the skin's centre of mass. Shifting the skin by its negative puts
             // that point at the body origin, which matches the inertia taken about the centre of
             // mass.
-            Vector3 ttt = SetMass(1.0f);
+            Vector3 com = SetMass(1.0f);
 
             _body.MoveTo(position, Matrix.Identity);
 
-            _skin.ApplyLocalTransform(new JigLibX.Math.Transform(-ttt, Matrix.Identity));
+            _skin.ApplyLocalTransform(new JigLibX.Math.Transform(-com, Matrix.Identity));
 
             _body.EnableBody();
             controller.Initialize(_body);

@@ -82,11 +82,10 @@ namespace Soldavia
             batch.Begin(SpriteBlendMode.AlphaBlend,
                 SpriteSortMode.Deferred, SaveStateMode.SaveState);
 
-            Rectangle bs;
-            bs =
+            Rectangle bounds =
                 new Rectangle((int)pos.X, (int)pos.Y, (int)size.X, (int)size.Y);
 
-            batch.Draw(btnTex, bs, Color.White);
+            batch.Draw(btnTex, bounds, Color.White);
 
             batch.End();
 
@@ -97,7 +96,7 @@ namespace Soldavia
         {
  	        // While disabled or while the window is inactive, nothing is sampled and
  	        // mouseStatePrevious keeps its last value.
- 	        if (this.Enabled && Game.IsActive)
+ 	        if (Enabled && Game.IsActive)
             {
                 mouseStateCurrent = Mouse.GetState();
 
@@ -110,19 +109,19 @@ namespace Soldavia
                     Rectangle mouseRect = new Rectangle(InputManager.CurrentMousePosition.X,
                         InputManager.CurrentMousePosition.Y, 3, 3);
 
-                    Rectangle btnPos =
+                    Rectangle btnRect =
                         new Rectangle((int)pos.X, (int)pos.Y, (int)size.X, (int)size.Y);
 
                     if (btnOwner != null && btnOwner.Visible && btnOwner.ButtonsActive)
                     {
-                        if (mouseRect.Intersects(btnPos) && ButtonClicked != null)
+                        if (mouseRect.Intersects(btnRect) && ButtonClicked != null)
                         {
                             ButtonClicked(this, new EventArgs());                            
                         }
                     }
                     else if (btnOwner == null)
                     {
-                        if (mouseRect.Intersects(btnPos) && ButtonClicked != null)
+                        if (mouseRect.Intersects(btnRect) && ButtonClicked != null)
                         {
                             ButtonClicked(this, new EventArgs());
                         }
@@ -135,18 +134,18 @@ namespace Soldavia
                     Rectangle mouseRect = new Rectangle(InputManager.CurrentMousePosition.X,
                         InputManager.CurrentMousePosition.Y, 3, 3);
 
-                    Rectangle btnPos =
+                    Rectangle btnRect =
                         new Rectangle((int)pos.X, (int)pos.Y, (int)size.X, (int)size.Y);
                     if (btnOwner != null && btnOwner.Visible && btnOwner.ButtonsActive)
                     {
-                        if (mouseRect.Intersects(btnPos) && ButtonRClicked != null)
+                        if (mouseRect.Intersects(btnRect) && ButtonRClicked != null)
                         {
                             ButtonRClicked(this, new EventArgs());
                         }
                     }
                     else if (btnOwner == null)
                     {
-                        if (mouseRect.Intersects(btnPos) && ButtonRClicked != null)
+                        if (mouseRect.Intersects(btnRect) && ButtonRClicked != null)
                         {
                             ButtonRClicked(this, new EventArgs());
                         }

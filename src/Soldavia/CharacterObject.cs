@@ -70,7 +70,7 @@ namespace Soldavia
             _skin = new CollisionSkin(_body);
 
             // Capsule turned a quarter turn about X.
-            Capsule capsule = new Capsule(Vector3.Zero, Matrix.CreateRotationX((float)Math.PI / 2.0f), 16.6f, 2.0f);
+            Capsule capsule = new Capsule(Vector3.Zero, Matrix.CreateRotationX(MathHelper.PiOver2), 16.6f, 2.0f);
             _skin.AddPrimitive(capsule, (int)MaterialTable.MaterialID.NotBouncyNormal);
             _body.CollisionSkin = _skin;
 

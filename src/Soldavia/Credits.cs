@@ -169,7 +169,7 @@ namespace Soldavia
             soldaviaLogo = Game.Content.Load<Texture2D>("Textures/Menus/Soldavia_beta");
             snapItc = new TextureFont(Game.Content, "snapitc");
             dirijabl = new BasicModel();
-            dirijabl.LoadModel(this.Game.Content, "dirijabl");  //загрузка конкретной модели из папки с моделями
+            dirijabl.LoadModel(Game.Content, "dirijabl");  //загрузка конкретной модели из папки с моделями
             dirijabl.MeasureModel();
             // The aspect ratio comes from the size passed to the constructor. An ScrH of 0 gives
             // an infinite ratio rather than an exception.
@@ -223,7 +223,7 @@ namespace Soldavia
             GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Black, 1, 0);
             dirijabl.DrawBasic(view, proj, true);
             base.Draw(gameTime);
-            SpriteBatch spriteBatch = ((Game1)this.Game).SpriteBatch;
+            SpriteBatch spriteBatch = ((Game1)Game).SpriteBatch;
             // SaveState restores the device state after the batch, so the 3D drawing next frame is
             // not affected by sprite settings.
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);

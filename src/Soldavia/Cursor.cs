@@ -57,17 +57,16 @@ namespace Soldavia
                     spriteBatch.Draw(cursor, new Vector2(Mouse.GetState().X, Mouse.GetState().Y), Color.White);
                 else
                 {
-                    int waitByte;
                     // Maps the counter to frames 0..3; for example 26 gives frame 2, and 40 gives
                     // 4, clamped to 3.
-                    waitByte = waitTime / 10;
-                    if (waitByte > 3)
-                        waitByte = 3;
-                    if (waitByte < 0)
-                        waitByte = 0;
+                    int frame = waitTime / 10;
+                    if (frame > 3)
+                        frame = 3;
+                    if (frame < 0)
+                        frame = 0;
 
                     // Frames sit side by side in a 64-pixel-wide strip; frame 2 starts at x 128.
-                    spriteBatch.Draw(cursor_wait, new Rectangle(Mouse.GetState().X, Mouse.GetState().Y, 64, 64), new Rectangle(waitByte*64, 0, 64, 64), Color.White);
+                    spriteBatch.Draw(cursor_wait, new Rectangle(Mouse.GetState().X, Mouse.GetState().Y, 64, 64), new Rectangle(frame*64, 0, 64, 64), Color.White);
                 }
 
                 spriteBatch.End();

@@ -48,9 +48,9 @@ namespace Soldavia
         private void NotifyPropertyChanged(string info)
         {
             // The local copy keeps the null check and the call on the same delegate.
-            PropertyChangedEventHandler ac = PropertyChanged;
-            if (ac != null)
-                ac(this, new PropertyChangedEventArgs(info));              
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(info));              
             
         }
 

@@ -38,10 +38,10 @@ namespace Soldavia
         {
             // The file is opened and closed for each message, so every line is on disk once Log
             // returns. AppendText creates the file if it is missing.
-            StreamWriter x = File.AppendText(fName);
-            x.WriteLine("[" + DateTime.Now.ToShortDateString() + " " +
+            StreamWriter writer = File.AppendText(fName);
+            writer.WriteLine("[" + DateTime.Now.ToShortDateString() + " " +
                 DateTime.Now.ToShortTimeString() + "] " + message);
-            x.Close();
+            writer.Close();
         }
     }
 }

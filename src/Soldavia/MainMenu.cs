@@ -185,7 +185,7 @@ namespace Soldavia
 
 
             base.Draw(gameTime);
-            SpriteBatch spriteBatch = ((Game1)this.Game).SpriteBatch;
+            SpriteBatch spriteBatch = ((Game1)Game).SpriteBatch;
             exitBtn.Draw(gameTime);
             advBtn.Draw(gameTime);
             optBtn.Draw(gameTime);
@@ -209,13 +209,13 @@ namespace Soldavia
             int index = (msY - 266) / 130;
             for (int a = 0; a < 4; a++)
             {
-                int dist = (int)btnPos[a].Y + 65;
-                float distSize = Math.Abs(dist - msY);
+                int centreY = (int)btnPos[a].Y + 65;
+                float distance = Math.Abs(centreY - msY);
                 // This prevents division by zero when the pointer sits exactly on a button centre.
-                if (distSize == 0) distSize = 1;
+                if (distance == 0) distance = 1;
                 // The centre is Y + 65. The button is full size within 130 px of the centre and
                 // shrinks as 130/d beyond that: 260 px away gives 0.5.
-                float size = 130 / distSize;
+                float size = 130 / distance;
                 if (size > 1) size = 1;
                 btnSizes[a] = size;
 

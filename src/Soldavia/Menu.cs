@@ -48,11 +48,11 @@ namespace Soldavia
         {
             if (Game1.gameListener.StateOfGame != gs)
             {
-                this.Visible = false;
+                Visible = false;
             }
             else
             {
-                this.Visible = true;
+                Visible = true;
             }
         }
 

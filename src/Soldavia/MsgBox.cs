@@ -32,7 +32,7 @@ namespace Soldavia
             Text = text;
             Type = type;
             // The box starts hidden and appears only when Show is called.
-            this.Visible = false;
+            Visible = false;
         }
 
         public override void Initialize()
@@ -48,7 +48,7 @@ namespace Soldavia
         public override void Draw(GameTime gameTime)
         {
             // A hidden box draws nothing of its own but still calls base.Draw.
-            if (Visible == false) { base.Draw(gameTime); return; }
+            if (!Visible) { base.Draw(gameTime); return; }
             SpriteBatch spriteBatch = ((Game1)Game).SpriteBatch;
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
             // The shadow is stretched over the whole screen, so it dims everything drawn before
@@ -90,18 +90,18 @@ namespace Soldavia
             Caption = caption;
             Text = text;
             Type = type;
-            this.Visible = true;
+            Visible = true;
         }
         public void Show(string caption, string text, int type)
         {
             // A single string becomes a one-line list, so Draw handles both overloads the same
             // way.
-            List<string> s = new List<string>();
-            s.Add(text);
+            List<string> lines = new List<string>();
+            lines.Add(text);
             Caption = caption;
-            Text = s;
+            Text = lines;
             Type = type;
-            this.Visible = true;
+            Visible = true;
 
         }
         protected override void LoadContent()

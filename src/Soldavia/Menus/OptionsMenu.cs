@@ -184,7 +184,7 @@ namespace Soldavia.Menus
         {
             Game1.mus = !Game1.mus;
             // Turning music off also clears musReq. Turning it back on leaves musReq as it was.
-            if (Game1.mus == false)
+            if (!Game1.mus)
             {
                 Game1.musReq = false;
             }

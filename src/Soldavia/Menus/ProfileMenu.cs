@@ -57,8 +57,8 @@ namespace Soldavia.Menus
         protected override void LoadContent()
         {
             // Hours 7 to 17 load the tropical skybox; every other hour loads the space one.
-            int loh = DateTime.Now.Hour;
-            if (loh < 18 && loh > 6)    skybox = Game.Content.Load<Model>("Skyboxes/Tropical/Tropical"); else skybox = Game.Content.Load<Model>("Skyboxes/Space/Space");
+            int hour = DateTime.Now.Hour;
+            if (hour < 18 && hour > 6)    skybox = Game.Content.Load<Model>("Skyboxes/Tropical/Tropical"); else skybox = Game.Content.Load<Model>("Skyboxes/Space/Space");
 
             acces = new Button(Game, LoadTexture("Textures/Menus/ProfileMenu/acces"), new Vector2(10, 200), this);
             eyes = new Button(Game, LoadTexture("Textures/Menus/ProfileMenu/eyes"), new Vector2(10, 300), this);
