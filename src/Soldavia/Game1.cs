@@ -603,8 +603,8 @@ namespace Soldavia
 
         private void DrawModelNoLight(Model m_model, Matrix world)
         {
-            Matrix[] m_transfoms = new Matrix[m_model.Bones.Count];
-            m_model.CopyAbsoluteBoneTransformsTo(m_transfoms);
+            Matrix[] transforms = new Matrix[m_model.Bones.Count];
+            m_model.CopyAbsoluteBoneTransformsTo(transforms);
 
             foreach (ModelMesh mesh in m_model.Meshes)
             {
@@ -615,7 +615,7 @@ namespace Soldavia
 
                     effect.Projection = projection;
                     effect.View = view;
-                    effect.World = m_transfoms[mesh.ParentBone.Index] * world;
+                    effect.World = transforms[mesh.ParentBone.Index] * world;
                 }
                 mesh.Draw();
             }
@@ -623,8 +623,8 @@ namespace Soldavia
 
         private void DrawModel(Model m_model, Matrix world)
         {
-            Matrix[] m_transfoms = new Matrix[m_model.Bones.Count];
-            m_model.CopyAbsoluteBoneTransformsTo(m_transfoms);
+            Matrix[] transforms = new Matrix[m_model.Bones.Count];
+            m_model.CopyAbsoluteBoneTransformsTo(transforms);
 
             foreach (ModelMesh mesh in m_model.Meshes)
             {
@@ -636,7 +636,7 @@ namespace Soldavia
                     effect.Projection = projection;
                     effect.View = view;
                     effect.TextureEnabled = true;
-                    effect.World = m_transfoms[mesh.ParentBone.Index] * world;
+                    effect.World = transforms[mesh.ParentBone.Index] * world;
                 }
                 mesh.Draw();
             }
